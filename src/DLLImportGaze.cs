@@ -73,40 +73,45 @@ public class DLLImportGaze {
 
 	// Static entry points called by the native driver
 	private static void onLeftGaze(bool found, float gaze_x, float gaze_y, double frame_time) {
-		if (instance.gaze_left_callbacks != null) {
-			instance.gaze_left_callbacks(found, gaze_x, gaze_y, frame_time);
+		var listeners = instance.gaze_left_callbacks;
+		if (listeners != null) {
+			listeners(found, gaze_x, gaze_y, frame_time);
 		} else {
 			Debug.LogWarning("Gaze Callback is ignored...");
 		}
 	}
 
 	private static void onRightGaze(bool found, float gaze_x, float gaze_y, double frame_time) {
-		if (instance.gaze_right_callbacks != null) {
-			instance.gaze_right_callbacks(found, gaze_x, gaze_y, frame_time);
+		var listeners = instance.gaze_right_callbacks;
+		if (listeners != null) {
+			listeners(found, gaze_x, gaze_y, frame_time);
 		} else {
 			Debug.LogWarning("Gaze Callback is ignored...");
 		}
 	}
 
 	private static void onLeftRawGaze(bool found, float pupil_size, float pupil_x, float pupil_y, float glint_x, float glint_y, float eyelid_distance, double frame_time) {
-		if (instance.raw_gaze_left_callbacks != null) {
-			instance.raw_gaze_left_callbacks(found, pupil_size, pupil_x, pupil_y, glint_x, glint_y, eyelid_distance, frame_time);
+		var listeners = instance.raw_gaze_left_callbacks;
+		if (listeners != null) {
+			listeners(found, pupil_size, pupil_x, pupil_y, glint_x, glint_y, eyelid_distance, frame_time);
 		} else {
 			Debug.LogWarning("Raw Gaze Callback is ignored...");
 		}
 	}
 
 	private static void onRightRawGaze(bool found, float pupil_size, float pupil_x, float pupil_y, float glint_x, float glint_y, float eyelid_distance, double frame_time) {
-		if (instance.raw_gaze_right_callbacks != null) {
-			instance.raw_gaze_right_callbacks(found, pupil_size, pupil_x, pupil_y, glint_x, glint_y, eyelid_distance, frame_time);
+		var listeners = instance.raw_gaze_right_callbacks;
+		if (listeners != null) {
+			listeners(found, pupil_size, pupil_x, pupil_y, glint_x, glint_y, eyelid_distance, frame_time);
 		} else {
 			Debug.LogWarning("Raw Gaze Callback is ignored...");
 		}
 	}
 
 	private static void onStream(bool streaming) {
-		if (instance.stream_callbacks != null) {
-			instance.stream_callbacks(streaming);
+		var listeners = instance.stream_callbacks;
+		if (listeners != null) {
+			listeners(streaming);
 		} else {
 			Debug.LogWarning("Stream Check Callback is ignored...");
 		}
